@@ -1,0 +1,93 @@
+using System;
+using System.Xml;
+using System.Xml.XPath;
+using System.Collections;
+
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Reflection;
+
+namespace SendSMS
+{
+	/// <summary>
+	/// Singleton that reads the configuration once, in the static constructor, and holds the
+	/// senders in priority order.
+	/// </summary>
+	public class SendSMS
+	{
+		private static readonly SendSMS instance;
+
+		private readonly ISender[] senders;
+		
+		private SendSMS(ISender[] senders)
+		{
+			this.senders = senders;
+		}
+		
+		/// <summary>
+		/// Any failure here (missing file, unknown class name, no public parameterless constructor)
+		/// surfaces as a TypeInitializationException on first use of the type.
+		/// </summary>
+		static SendSMS()
+		{
+			NameValueCollection args = (NameValueCollection) ConfigurationSettings.GetConfig("SendSMS");
+
+			string config = args["config"];
+			
+			Console.WriteLine("Configuring from file "+config);
+			
+			XPathDocument doc;
+			using (XmlReader reader = XmlReader.Create(config, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
+			{
+				doc = new XPathDocument(reader);
+			}
+			XPathNavigator nav = doc.CreateNavigator();
+			XPathExpression expr = nav.Compile("/SendSMS/Senders/Sender");
+			// SortedList keys are the priority attribute strings, so they sort as text: "10" comes
+			// before "9". A repeated priority throws.
+			SortedList senderList = new SortedList();
+			
+			XPathNodeIterator it = nav.Select(expr);
+			string priority;
+			while(it.MoveNext())
+			{
+				priority = it.Current.GetAttribute("priority", ""); 
+				senderList.Add(priority, new string[]{
+						it.Current.GetAttribute("className", ""),
+						it.Current.GetAttribute("config", "")});
+			}
+			
+			ISender[] senders = new ISender[senderList.Count];
+			for(int i = 0; i < senderList.Count; i++)
+			{
+				string s_className = ((string[])senderList.GetByIndex(i))[0];
+				string s_cfg = ((string[])senderList.GetByIndex(i))[1];
+				
+				Type type = Type.GetType(s_className);
+				// Only a public instance constructor with no parameters is looked up; without one,
+				// info is null and Invoke fails.
+				ConstructorInfo info = type.GetConstructor(
+						BindingFlags.Instance | 
+						BindingFlags.Public,
+						null,
+						CallingConventions.HasThis,
+						new Type[0],
+						null 
+				);
+				ISender s = (ISender) info.Invoke(new object[0]);
+				// init runs before the sender is stored, so every stored sender has been
+				// configured.
+				s.init(s_cfg);
+				Console.WriteLine("Created sender " + s);
+				senders[i] = s;
+			}
+			
+			instance = new SendSMS(senders);
+		}
+		
+		public static SendSMS getInstance()
+		{
+			return instance;
+		}	
+	}
+}
