@@ -59,7 +59,7 @@ namespace SendSMS
 			msg.From = from;
 			
 			string number = sms.Address.PhoneNumber;
-			// Example: "0881234" becomes "3591234", since only the leading zero is dropped.
+			// Example: "0881234" becomes "359881234", since only the leading zero is dropped.
 			if(number.StartsWith("088"))
 			{
 				number = "359" + number.Substring(1);

@@ -43,8 +43,8 @@ namespace SendSMS
 			}
 			XPathNavigator nav = doc.CreateNavigator();
 			XPathExpression expr = nav.Compile("/SendSMS/Senders/Sender");
-			// SortedList keys are the priority attribute strings, so they sort as text: "10" comes
-			// before "9". A repeated priority throws.
+			// SortedList keys are the priority attributes parsed as int, so the lowest number comes
+			// first. A repeated priority throws.
 			SortedList senderList = new SortedList();
 			
 			XPathNodeIterator it = nav.Select(expr);
@@ -52,7 +52,7 @@ namespace SendSMS
 			while(it.MoveNext())
 			{
 				priority = it.Current.GetAttribute("priority", ""); 
-				senderList.Add(priority, new string[]{
+				senderList.Add(Int32.Parse(priority), new string[]{
 						it.Current.GetAttribute("className", ""),
 						it.Current.GetAttribute("config", "")});
 			}
@@ -89,5 +89,25 @@ namespace SendSMS
 		{
 			return instance;
 		}	
+
+		public void send(ISMS sms)
+		{
+			foreach(ISender sender in senders)
+			{
+				if(sender.accept(sms))
+				{
+					try
+					{
+						sender.send(sms);
+					}
+					catch(Exception e)
+					{
+						throw new NotSendException("Sender " + sender + " failed to send to " + sms.Address.PhoneNumber, e);
+					}
+					return;
+				}
+			}
+			throw new NotSendException("No sender accepts " + sms.Address.PhoneNumber);
+		}
 	}
 }
