@@ -42,7 +42,7 @@ namespace TestWindowsService
 
 			//read misc configuration values
 			this.message = ConfigurationSettings.AppSettings["MessageString"];
-			this.log = File.AppendText(ConfigurationSettings.AppSettings["MessageString"]);
+			this.log = File.AppendText(ConfigurationSettings.AppSettings["LogFile"]);
 			this.interactiveSend = Boolean.Parse(ConfigurationSettings.AppSettings["InteractiveSend"]);
 		}
 
