@@ -51,6 +51,8 @@ namespace SendSMSTests
 				execute(connection, insert, 1, "Sam", DateTime.Now.AddMinutes(-1), time, "0881234567");
 				execute(connection, insert, 2, "Ann", DateTime.Now.AddMinutes(-1), time, "0891234567");
 				execute(connection, insert, 3, "Tom", DateTime.Now.AddDays(1), time, "0881234567");
+				// A row that fails the pass must not keep the rows sent before it from being deleted.
+				execute(connection, insert, 4, DBNull.Value, DateTime.Now.AddMinutes(-1), time, "0881234567");
 
 				Service service = new Service();
 				using(SmtpListener smtp = new SmtpListener())
@@ -59,12 +61,13 @@ namespace SendSMSTests
 					Assert.EndsWith("\nHello Sam, see you at " + time.ToShortTimeString() + "\n", smtp.mails.Single());
 				}
 				Assert.Equal(3, Convert.ToInt32(new OdbcCommand("SELECT id FROM messages", connection).ExecuteScalar()));
-				Assert.Equal(1, Convert.ToInt32(new OdbcCommand("SELECT COUNT(*) FROM messages", connection).ExecuteScalar()));
+				Assert.Equal(2, Convert.ToInt32(new OdbcCommand("SELECT COUNT(*) FROM messages", connection).ExecuteScalar()));
 				service.stop();
 			}
 			string log = File.ReadAllText(ConfigurationSettings.AppSettings["LogFile"]);
 			Assert.Contains("Sent message 'Hello Sam", log);
 			Assert.Contains("Could not send message 'Hello Ann", log);
+			Assert.Contains("InvalidCastException", log);
 			Assert.EndsWith("Stopped.", log.TrimEnd());
 		}
 

@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.ServiceProcess;
 using System.Text;
 using System.Timers;
@@ -84,6 +85,9 @@ namespace TestWindowsService
 			this.check();
 		}
 
+		// One pass at a time: a tick that comes while a pass still runs (a message box open, a
+		// slow server) waits for it, so passes never share the reader or send a row twice.
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		private void check()
 		{
 			try
@@ -91,45 +95,51 @@ namespace TestWindowsService
 				show("Reading...", false);
 				IDataReader messages = selectCommand.ExecuteReader();
 				ArrayList processedMessages = new ArrayList();
-				while (messages.Read())
+				try
 				{
-					// Column 2 holds the due time; rows not yet due are skipped here and read
-					// again on a later tick.
-					if (messages.GetDateTime(2).CompareTo(DateTime.Now) <= 0)
+					while (messages.Read())
 					{
-						String number = messages.GetString(4);
-						DateTime time = messages.GetDateTime(3);
-						int id = messages.GetInt32(0);
-						String name = messages.GetString(1);
-						// For example, a template "Hello $NAME$, see you at $TIME$" becomes "Hello
-						// Sam, see you at 14:30". The time format follows the current culture.
-						String messageString = message.Replace("$NAME$", name).Replace("$TIME$", time.ToShortTimeString());
-						SMS sms = new SMS();
-						sms.Text = messageString;
-						sms.Address = new Address(number);
-						try
+						// Column 2 holds the due time; rows not yet due are skipped here and read
+						// again on a later tick.
+						if (messages.GetDateTime(2).CompareTo(DateTime.Now) <= 0)
 						{
-							SendSMS.SendSMS.getInstance().send(sms);
-							show("Sent message '" + messageString + "' to " + number, this.interactiveSend);
+							String number = messages.GetString(4);
+							DateTime time = messages.GetDateTime(3);
+							int id = messages.GetInt32(0);
+							String name = messages.GetString(1);
+							// For example, a template "Hello $NAME$, see you at $TIME$" becomes "Hello
+							// Sam, see you at 14:30". The time format follows the current culture.
+							String messageString = message.Replace("$NAME$", name).Replace("$TIME$", time.ToShortTimeString());
+							SMS sms = new SMS();
+							sms.Text = messageString;
+							sms.Address = new Address(number);
+							try
+							{
+								SendSMS.SendSMS.getInstance().send(sms);
+								show("Sent message '" + messageString + "' to " + number, this.interactiveSend);
+							}
+							catch (NotSendException e)
+							{
+								show("Could not send message '" + messageString + "' because of " + e, this.interactiveSend);
+							}
+							// The id is queued whether or not the send succeeded, so failed entries
+							// are deleted too and never retried.
+							processedMessages.Add(id);
 						}
-						catch (NotSendException e)
-						{
-							show("Could not send message '" + messageString + "' because of " + e, this.interactiveSend);
-						}
-						// The id is queued whether or not the send succeeded, so failed entries
-						// are deleted too and never retried.
-						processedMessages.Add(id);
 					}
 				}
-				// The reader must be closed before the delete commands run on the same connection.
-				messages.Close();
-				foreach (Object id in processedMessages)
+				finally
 				{
-					// Cleared on each pass so the command carries exactly one "id" parameter, not
-					// one per processed entry.
-					markCommand.Parameters.Clear();
-					markCommand.Parameters.Add("id", OdbcType.Int).Value = id;
-					markCommand.ExecuteNonQuery();
+					// The reader must be closed before the delete commands run on the same connection.
+					messages.Close();
+					foreach (Object id in processedMessages)
+					{
+						// Cleared on each pass so the command carries exactly one "id" parameter, not
+						// one per processed entry.
+						markCommand.Parameters.Clear();
+						markCommand.Parameters.Add("id", OdbcType.Int).Value = id;
+						markCommand.ExecuteNonQuery();
+					}
 				}
 				show("Read.", false);
 			}
