@@ -19,7 +19,7 @@ namespace TestWindowsService
 	{
 		private readonly System.Timers.Timer timer = new System.Timers.Timer();
 		private readonly OdbcCommand selectCommand;
-		private readonly OdbcCommand markCommand;
+		private readonly OdbcCommand deleteCommand;
 		private readonly OdbcConnection connection;
 		private readonly String message;
 		private readonly StreamWriter log;
@@ -39,7 +39,7 @@ namespace TestWindowsService
 			//construct the db connection
 			this.connection = new OdbcConnection(ConfigurationSettings.AppSettings["ConnectionString"]);
 			this.selectCommand = new OdbcCommand(ConfigurationSettings.AppSettings["SelectSQL"], connection);
-			this.markCommand = new OdbcCommand(ConfigurationSettings.AppSettings["DeleteSQL"], connection);
+			this.deleteCommand = new OdbcCommand(ConfigurationSettings.AppSettings["DeleteSQL"], connection);
 
 			//read misc configuration values
 			this.message = ConfigurationSettings.AppSettings["MessageString"];
@@ -136,9 +136,9 @@ namespace TestWindowsService
 					{
 						// Cleared on each pass so the command carries exactly one "id" parameter, not
 						// one per processed entry.
-						markCommand.Parameters.Clear();
-						markCommand.Parameters.Add("id", OdbcType.Int).Value = id;
-						markCommand.ExecuteNonQuery();
+						deleteCommand.Parameters.Clear();
+						deleteCommand.Parameters.Add("id", OdbcType.Int).Value = id;
+						deleteCommand.ExecuteNonQuery();
 					}
 				}
 				show("Read.", false);
