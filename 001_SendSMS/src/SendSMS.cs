@@ -42,17 +42,14 @@ namespace SendSMS
 				doc = new XPathDocument(reader);
 			}
 			XPathNavigator nav = doc.CreateNavigator();
-			XPathExpression expr = nav.Compile("/SendSMS/Senders/Sender");
 			// SortedList keys are the priority attributes parsed as int, so the lowest number comes
 			// first. A repeated priority throws.
 			SortedList senderList = new SortedList();
 			
-			XPathNodeIterator it = nav.Select(expr);
-			string priority;
+			XPathNodeIterator it = nav.Select("/SendSMS/Senders/Sender");
 			while(it.MoveNext())
 			{
-				priority = it.Current.GetAttribute("priority", ""); 
-				senderList.Add(Int32.Parse(priority), new string[]{
+				senderList.Add(Int32.Parse(it.Current.GetAttribute("priority", "")), new string[]{
 						it.Current.GetAttribute("className", ""),
 						it.Current.GetAttribute("config", "")});
 			}
@@ -60,10 +57,10 @@ namespace SendSMS
 			ISender[] senders = new ISender[senderList.Count];
 			for(int i = 0; i < senderList.Count; i++)
 			{
-				string s_className = ((string[])senderList.GetByIndex(i))[0];
-				string s_cfg = ((string[])senderList.GetByIndex(i))[1];
+				string className = ((string[])senderList.GetByIndex(i))[0];
+				string senderConfig = ((string[])senderList.GetByIndex(i))[1];
 				
-				Type type = Type.GetType(s_className);
+				Type type = Type.GetType(className);
 				// Only a public instance constructor with no parameters is looked up; without one,
 				// info is null and Invoke fails.
 				ConstructorInfo info = type.GetConstructor(
@@ -71,13 +68,13 @@ namespace SendSMS
 						BindingFlags.Public,
 						null,
 						CallingConventions.HasThis,
-						new Type[0],
+						Type.EmptyTypes,
 						null 
 				);
 				ISender s = (ISender) info.Invoke(new object[0]);
 				// init runs before the sender is stored, so every stored sender has been
 				// configured.
-				s.init(s_cfg);
+				s.init(senderConfig);
 				Console.WriteLine("Created sender " + s);
 				senders[i] = s;
 			}
