@@ -15,7 +15,7 @@ namespace SendSMS
 		private string config;
 		private string server = "mail.sender.example";
 		private string from="sms@sender.example";
-		private string domain="@sms.mtel.net";
+		private string domain="sms.mtel.net";
 		private Regex phoneRegExp = new Regex("(\\+359)|(0)88\\d+");
 	
 		public Email2SMSSender()
